@@ -122,7 +122,7 @@ namespace CyroRo
         }
         public static string GetConnectionString(string accountName, string accountKey)
         {
-            return string.Format("DefaultEndpointsProtocol=https;AccountName={0};AccountKey={1}",
+            return string.Format(System.Configuration.ConfigurationManager.AppSettings["AzureConnectionStringFormat"] ?? "DefaultEndpointsProtocol=https;AccountName={0};AccountKey={1}",
                                 accountName, accountKey);
         }
     }

@@ -14,8 +14,8 @@ namespace LorneRex.Abstract
         String GetScannedImages(String scanner, String size, String color, String dpi, String docType, String isNewDocument);
         String SetDestinationFolder(String path);
         String GetDestinationFolder();
-        String IsScannerOnline();
-        String IsPaperAvailable();
+        String IsScannerOnline(String scannerName);
+        String IsPaperAvailable(String scannerName);
         String IsPageCountLimitExceeded();
         String GetImages(String sessionid);
         String ScanSinglePage(String sessionid);    

@@ -21,7 +21,7 @@ namespace LorneRex.Concrete
 
         public E365Server()
         {
-            azureBlobWrapper = new AzureSASWrapper("DefaultEndpointsProtocol=https;AccountName=<storage-account>;AccountKey=<storage-account-key>", "tempdocs");
+            azureBlobWrapper = new AzureSASWrapper(System.Configuration.ConfigurationManager.AppSettings["AzureStorageConnectionString"], "tempdocs");
         }
 
 
@@ -543,7 +543,7 @@ namespace LorneRex.Concrete
 
                 s.ClearAllWebsocketImages();
                 WriteInformationMessage("s2");
-                s.SayHelloOutlook(sce.scannerName, sce.Color.ToString(), Model.Entity.Format.PNG.ToString(),
+                s.SayHelloOutlook(sce.scannerName, sce.Color.ToString(), Model.Entity.Format.JPEG.ToString(),
                     sce.Dpi.ToString(), sce.Size.ToString(), timeout, false);
                 WriteInformationMessage("s3");
                 string rspns = "";

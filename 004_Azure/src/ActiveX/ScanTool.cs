@@ -1,0 +1,101 @@
+using System.Linq;
+using System.Threading;
+using System.Windows.Forms;
+using LorneRex;
+using LorneRex.Utility;
+using PriratroActiveX;
+using TwainDotNet;
+using TwainDotNet.WinFroms;
+
+namespace CyroRo
+{
+    public class ScanTool
+    {
+        public static AppDataWrapper appData;
+        public static AppDataSerializer serializer;
+        public static string currentSaveFileVersion = "0.1";
+
+        public static int mPageCount;
+        public static ScanPageCollection mOriginalPageCollection = new ScanPageCollection();
+        public static RedactedPageCollection mRedactedPageCollection = new RedactedPageCollection();
+        public static string mScanImagebyte;
+        public static long mUpLoadingDocumentTotalSize;
+        public static long mDocumentUploadedSize;
+        public static bool mIsThreadStop;
+        public static bool mShouldTransferAllPages = true;
+        public static int TransferCount;
+        public static string mPageSize = "A4";
+        public static string mDpi = "DPI_300";
+
+        public int PageCount
+        {
+            get { return mOriginalPageCollection.Count(); }
+        }
+
+        public bool IsPageLimitExceeded
+        {
+            get { return PageCount > TransferCount; }
+        }
+
+        public void ClearAllWebsocketImages()
+        {
+            mOriginalPageCollection.Clear();
+            mRedactedPageCollection.Clear();
+            mPageCount = 0;
+            mScanImagebyte = null;
+        }
+
+        public string getRedactedImage(int pageNo)
+        {
+            return mOriginalPageCollection[pageNo - 1];
+        }
+
+        public string AvailableScannerListOutlook()
+        {
+            return E365Helper.JsonSerialize(Device().SourceNames);
+        }
+
+        public bool CheckDevice(string scannerName)
+        {
+            return Device().SourceNames.Contains(scannerName);
+        }
+
+        public bool PaperAvailable(string scannerName)
+        {
+            Twain twain = Device();
+            if (!twain.SourceNames.Contains(scannerName))
+                return false;
+            twain.SelectSource(scannerName);
+            return twain.FeederLoaded;
+        }
+
+        /// <summary>
+        /// Scans from the scanner with these settings into mOriginalPageCollection; returns when the scan is complete
+        /// </summary>
+        public void SayHelloOutlook(string scanner, string colour, string imageFormat, string dpi, string size, int transferCount, bool transferAllPages)
+        {
+            mShouldTransferAllPages = transferAllPages;
+            TransferCount = transferCount;
+            mDpi = "DPI_" + dpi.TrimStart('_');
+            mPageSize = size.Replace("_F", "");
+
+            // the Scan form answers a missing source with Application.Exit(), which would end the program
+            if (!CheckDevice(scanner))
+                return;
+
+            Thread thread = new Thread(() =>
+            {
+                Test.form = new Scan(scanner, colour == "Lineart" ? "Black and White" : colour, imageFormat);
+                Application.Run(Test.form);
+            });
+            thread.SetApartmentState(ApartmentState.STA);
+            thread.Start();
+            thread.Join();
+        }
+
+        private static Twain Device()
+        {
+            return new Twain(new WinFormsWindowMessageHook(new Form()));
+        }
+    }
+}
