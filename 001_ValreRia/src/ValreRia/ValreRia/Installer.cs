@@ -51,6 +51,12 @@ namespace ValreRia
             try
             {
                 WriteInformationMessage("AfterInstall");
+                if (Context == null)
+                {
+                    // Mono's installutil hands on no context: give the installer what Windows' installutil passes
+                    Context = new InstallContext();
+                    Context.Parameters["assemblyPath"] = GetType().Assembly.Location;
+                }
                 var startInfo = new ProcessStartInfo();
                 startInfo.FileName = Context.Parameters["assemblyPath"];
                 WriteAppInstallPath(Path.GetDirectoryName(Context.Parameters["assemblyPath"]));
