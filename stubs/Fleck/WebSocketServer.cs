@@ -55,24 +55,19 @@ namespace Fleck
     internal class WebSocketConnection : IWebSocketConnection
     {
         private WebSocket socket;
-        private readonly SemaphoreSlim sending = new SemaphoreSlim(1);
+        private readonly object sending = new object();
 
         public Action OnOpen { get; set; } = () => { };
         public Action OnClose { get; set; } = () => { };
         public Action<Exception> OnError { get; set; } = e => { };
         public Action<string> OnMessage { get; set; } = m => { };
 
-        public async Task Send(string message)
+        // sent before the next message is read: Mono's SslStream does not finish a write while a read waits
+        public Task Send(string message)
         {
-            await sending.WaitAsync();
-            try
-            {
-                await socket.SendAsync(new ArraySegment<byte>(Encoding.UTF8.GetBytes(message)), WebSocketMessageType.Text, true, CancellationToken.None);
-            }
-            finally
-            {
-                sending.Release();
-            }
+            lock (sending)
+                socket.SendAsync(new ArraySegment<byte>(Encoding.UTF8.GetBytes(message)), WebSocketMessageType.Text, true, CancellationToken.None).GetAwaiter().GetResult();
+            return Task.CompletedTask;
         }
 
         internal void Serve(TcpClient client, X509Certificate2 certificate)
@@ -92,11 +87,11 @@ namespace Fleck
                         return;
                     socket = WebSocketProtocol.CreateFromStream(stream, true, null, TimeSpan.FromSeconds(30));
                     OnOpen();
-                    Receive().Wait();
+                    Receive();
                 }
                 catch (Exception e)
                 {
-                    OnError(e is AggregateException ? e.InnerException : e);
+                    OnError(e);
                 }
                 OnClose();
             }
@@ -127,16 +122,17 @@ namespace Fleck
             return true;
         }
 
-        private async Task Receive()
+        // messages are handled on this connection's own thread, in the order they came
+        private void Receive()
         {
             var buffer = new byte[8192];
             var message = new MemoryStream();
             while (socket.State == WebSocketState.Open)
             {
-                WebSocketReceiveResult result = await socket.ReceiveAsync(new ArraySegment<byte>(buffer), CancellationToken.None);
+                WebSocketReceiveResult result = socket.ReceiveAsync(new ArraySegment<byte>(buffer), CancellationToken.None).GetAwaiter().GetResult();
                 if (result.MessageType == WebSocketMessageType.Close)
                 {
-                    await socket.CloseOutputAsync(WebSocketCloseStatus.NormalClosure, "", CancellationToken.None);
+                    socket.CloseOutputAsync(WebSocketCloseStatus.NormalClosure, "", CancellationToken.None).Wait();
                     return;
                 }
                 message.Write(buffer, 0, result.Count);

@@ -1,0 +1,34 @@
+using CyroRo;
+using LorneRex.Concrete;
+using LorneRex.Utility;
+using Xunit;
+
+[assembly: CollectionBehavior(DisableTestParallelization = true)]
+
+namespace Tests
+{
+    public class CaptureServerTests
+    {
+        [Fact]
+        public void Commands_are_answered_over_wss_and_a_wrong_one_answers_an_error()
+        {
+            Assert.Equal("installed", Wss.Send("TestConnection"));
+            Assert.Equal("{\"version\":7}", Wss.Send("GetPluginInfo"));
+            Assert.Contains("\"error\"", Wss.Send("TestConection"));
+            Assert.Equal("installed", Wss.Send("TestConnection"));
+        }
+
+        [Fact]
+        public void InvokeMethod_answers_an_error_for_unknown_methods_wrong_counts_bad_messages_and_failing_calls()
+        {
+            ScanTool.appData = ScanTool.appData ?? new LorneRex.AppDataWrapper();
+            var server = new E365Server();
+
+            Assert.StartsWith("{\"error\":", E365Helper.InvokeMethod("{\"method\":\"Nope\",\"parameters\":[]}", server));
+            Assert.StartsWith("{\"error\":", E365Helper.InvokeMethod("{\"method\":\"TestConnection\",\"parameters\":[\"x\"]}", server));
+            Assert.StartsWith("{\"error\":", E365Helper.InvokeMethod("TestConnection", server));
+            Assert.StartsWith("{\"error\":", E365Helper.InvokeMethod("{\"method\":\"GetPreset\",\"parameters\":[\"x\"]}", server));
+            Assert.Equal("installed", E365Helper.InvokeMethod("{\"method\":\"TestConnection\"}", server));
+        }
+    }
+}
