@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.IO;
 using System.IO.Compression;
 using System.Net;
+using System.Threading.Tasks;
 using Microsoft.ApplicationInsights.Extensibility;
 using Telemetry.Concrete;
 using Xunit;
@@ -21,27 +22,28 @@ namespace Tests
             string id = Guid.NewGuid().ToString();
             try
             {
+                Task<string> received = Task.Run(() =>
+                {
+                    string text = "";
+                    while (!(text.Contains("\"TestEvent\"") && text.Contains("Test failure " + id)))
+                    {
+                        HttpListenerContext context = listener.GetContext();
+                        Stream body = context.Request.InputStream;
+                        if (context.Request.Headers["Content-Encoding"] == "gzip")
+                            body = new GZipStream(body, CompressionMode.Decompress);
+                        text += new StreamReader(body).ReadToEnd();
+                        context.Response.Close();
+                    }
+                    return text;
+                });
+
                 EventLogger.LogEvent("TestEvent", new Dictionary<string, string> { { "Id", id } });
                 EventLogger.LogException(new InvalidOperationException("Test failure " + id), new Dictionary<string, string> { { "From", "TelemetryTests" } });
                 EventLogger.FlushLogBuffer();
 
-                string received = "";
-                DateTime until = DateTime.Now.AddSeconds(30);
-                while (!(received.Contains("\"TestEvent\"") && received.Contains("Test failure " + id)) && DateTime.Now < until)
-                {
-                    var request = listener.GetContextAsync();
-                    if (!request.Wait(until - DateTime.Now))
-                        break;
-                    Stream body = request.Result.Request.InputStream;
-                    if (request.Result.Request.Headers["Content-Encoding"] == "gzip")
-                        body = new GZipStream(body, CompressionMode.Decompress);
-                    received += new StreamReader(body).ReadToEnd();
-                    request.Result.Response.Close();
-                }
-
-                Assert.Contains("\"name\":\"TestEvent\",\"properties\":{\"Id\":\"" + id + "\"}", received);
-                Assert.Contains("Test failure " + id, received);
-                Assert.Contains("\"From\":\"TelemetryTests\"", received);
+                Assert.True(received.Wait(TimeSpan.FromSeconds(30)));
+                Assert.Contains("\"name\":\"TestEvent\",\"properties\":{\"Id\":\"" + id + "\"}", received.Result);
+                Assert.Contains("\"From\":\"TelemetryTests\"", received.Result);
             }
             finally
             {
