@@ -1,3 +1,7 @@
+using System;
+using System.IO;
+using System.Net;
+using System.Net.Sockets;
 using CyroRo;
 using LorneRex.Concrete;
 using LorneRex.Utility;
@@ -29,6 +33,22 @@ namespace Tests
             Assert.StartsWith("{\"error\":", E365Helper.InvokeMethod("TestConnection", server));
             Assert.StartsWith("{\"error\":", E365Helper.InvokeMethod("{\"method\":\"GetPreset\",\"parameters\":[\"x\"]}", server));
             Assert.Equal("installed", E365Helper.InvokeMethod("{\"method\":\"TestConnection\"}", server));
+        }
+
+        [Fact]
+        public void CheckPortAvailability_logs_in_use_for_a_held_port_and_available_for_a_closed_one()
+        {
+            string log = Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData) + "\\Priratro Pte. Ltd\\Priratro 365 Scanner Connect\\log.log";
+            var listener = new TcpListener(IPAddress.Loopback, 0);
+            listener.Start();
+            int port = ((IPEndPoint)listener.LocalEndpoint).Port;
+
+            new Priratro.Packages.CaptureCore.Helper().CheckPortAvailability("127.0.0.1", port);
+            Assert.EndsWith("port is in use" + Environment.NewLine, File.ReadAllText(log));
+
+            listener.Stop();
+            new Priratro.Packages.CaptureCore.Helper().CheckPortAvailability("127.0.0.1", port);
+            Assert.EndsWith("port is available to use" + Environment.NewLine, File.ReadAllText(log));
         }
     }
 }

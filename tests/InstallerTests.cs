@@ -9,13 +9,14 @@ namespace Tests
         [Fact]
         public void The_install_path_the_installer_writes_is_where_the_server_looks_for_its_certificate()
         {
-            string folder = Path.Combine(Path.GetTempPath(), "Priratro 365 Scanner Connect");
+            string folder = AppDomain.CurrentDomain.BaseDirectory;
             string dataFile = "\\Priratro Pte. Ltd\\Priratro 365 Scanner Connect\\AppData.dat";
             try
             {
                 ValreRia.Installer.WriteAppInstallPath(folder);
 
-                Assert.Equal(folder + "\\priratro-services.pfx", Priratro.Packages.CaptureCore.Helper.GetCertificatePath());
+                Assert.Equal(Path.Combine(folder, "priratro-services.pfx"), Priratro.Packages.CaptureCore.Helper.GetCertificatePath());
+                Assert.True(File.Exists(Priratro.Packages.CaptureCore.Helper.GetCertificatePath()));
             }
             finally
             {

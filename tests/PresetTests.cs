@@ -41,6 +41,21 @@ namespace Tests
             Assert.Equal("/tmp", new AppDataSerializer(StorageFile()).Deserialize().DestinationFolder);
         }
 
+        [Fact]
+        public void GetSaveFile_shows_the_kept_presets_and_DeleteSaveFile_removes_the_file()
+        {
+            string email = Guid.NewGuid() + "@example.com";
+            Wss.Send("CreateDefaultPresetsIfNewUser", email);
+            Assert.Equal("true", Wss.Send("AddPreset", email, "Letters", "Colour", "_FA4", "300", "img/l.png", "false"));
+
+            JObject saveFile = JObject.Parse(Wss.Send("GetSaveFile"));
+            Assert.Equal(StorageFile(), (string)saveFile["path"]);
+            Assert.Contains("\"Name\":\"Letters\"", (string)saveFile["content"]);
+
+            Assert.Equal("{\"success\":true}", Wss.Send("DeleteSaveFile"));
+            Assert.False(File.Exists(StorageFile()));
+        }
+
         static string StorageFile()
         {
             return Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.ApplicationData), "Priratro365Data", "storage_0.1.json");

@@ -38,7 +38,7 @@ namespace Priratro.Packages.CaptureCore
             }
             catch (SocketException ex)
             {
-                const int CONNECTION_REFUSED = 10060;
+                const int CONNECTION_REFUSED = 10061;
                 if (ex.ErrorCode == CONNECTION_REFUSED)
                 {
                     this.Log("port is available to use");
@@ -113,12 +113,12 @@ namespace Priratro.Packages.CaptureCore
                 if (File.Exists(sLocalAppData2))
                 {
                     dynamic objAppdata = JsonConvert.DeserializeObject(new StreamReader(sLocalAppData2).ReadToEnd());
-                    return (string)(objAppdata.AppPath) + "\\" + "priratro-services.pfx";
+                    return Path.Combine((string)(objAppdata.AppPath), "priratro-services.pfx");
                 }
                 else
                 {
                     dynamic objAppdata = JsonConvert.DeserializeObject(new StreamReader(sLocalAppData).ReadToEnd());
-                    return (string)(objAppdata.AppPath) + "\\" + "priratro-services.pfx";
+                    return Path.Combine((string)(objAppdata.AppPath), "priratro-services.pfx");
                 }
             }
             catch (Exception ex)

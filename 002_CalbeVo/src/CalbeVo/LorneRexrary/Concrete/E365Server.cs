@@ -791,7 +791,7 @@ namespace LorneRex.Concrete
 
         public string GetSaveFile()
         {
-            string path = Path.Combine(System.Environment.GetFolderPath(Environment.SpecialFolder.ApplicationData), "priratro365data\\storage.json");
+            string path = Path.Combine(System.Environment.GetFolderPath(Environment.SpecialFolder.ApplicationData), "Priratro365Data", "storage_" + ScanTool.currentSaveFileVersion + ".json");
 
             string otherPossibleStorageFiles = Directory.EnumerateDirectories(System.Environment.GetFolderPath(Environment.SpecialFolder.ApplicationData)).
                 Aggregate((i, j) => i + "," + j);
@@ -812,7 +812,7 @@ namespace LorneRex.Concrete
         {
             try
             {
-                File.Delete(Path.Combine(System.Environment.GetFolderPath(Environment.SpecialFolder.ApplicationData), "priratro365data\\storage_" + ScanTool.currentSaveFileVersion + ".json"));
+                File.Delete(Path.Combine(System.Environment.GetFolderPath(Environment.SpecialFolder.ApplicationData), "Priratro365Data", "storage_" + ScanTool.currentSaveFileVersion + ".json"));
                 return Json(new { success = true });
             }
             catch (Exception e)
