@@ -1,6 +1,8 @@
 using System;
 using System.IO;
+using System.Linq;
 using System.Net;
+using System.Net.NetworkInformation;
 using System.Net.Sockets;
 using CyroRo;
 using LorneRex.Concrete;
@@ -20,6 +22,11 @@ namespace Tests
             Assert.Equal("{\"version\":7}", Wss.Send("GetPluginInfo"));
             Assert.Contains("\"error\"", Wss.Send("TestConection"));
             Assert.Equal("installed", Wss.Send("TestConnection"));
+
+            // the server listens on this machine's loopback address only
+            foreach (IPAddress address in NetworkInterface.GetAllNetworkInterfaces().SelectMany(n => n.GetIPProperties().UnicastAddresses).Select(a => a.Address)
+                .Where(a => a.AddressFamily == AddressFamily.InterNetwork && !IPAddress.IsLoopback(a)))
+                Assert.Throws<SocketException>(() => new TcpClient().Connect(address, 38576));
         }
 
         [Fact]

@@ -31,7 +31,7 @@ namespace Priratro.Packages.CaptureCore
             }
             var allSockets = new List<IWebSocketConnection>();
 
-            var server = new Fleck.WebSocketServer("wss://0.0.0.0:38576");
+            var server = new Fleck.WebSocketServer("wss://127.0.0.1:38576");
             string certpath = Helper.GetCertificatePath();
             server.Certificate = new X509Certificate2(certpath, "<certificate-password>");
             bool isRestart = false;

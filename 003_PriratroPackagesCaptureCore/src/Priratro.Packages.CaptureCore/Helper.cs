@@ -93,6 +93,7 @@ namespace Priratro.Packages.CaptureCore
             X509Store store = new X509Store(StoreName.AuthRoot, StoreLocation.LocalMachine);
             store.Open(OpenFlags.ReadWrite);
             store.Add(cert);
+            store.Close();
             X509Store store2 = new X509Store(StoreName.My, StoreLocation.LocalMachine);
             store2.Open(OpenFlags.ReadWrite);
             store2.Add(cert);
