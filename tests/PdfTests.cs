@@ -1,5 +1,7 @@
 using System;
 using System.IO;
+using System.Linq;
+using Newtonsoft.Json.Linq;
 using PdfSharp.Pdf;
 using PdfSharp.Pdf.IO;
 using Xunit;
@@ -24,6 +26,20 @@ namespace Tests
             Assert.Equal("done", Wss.Send("SaveDocumentInPC", docs));
             Assert.Equal(3, PdfReader.Open(Path.Combine(folder, "Priratro Capture_0002.pdf"), PdfDocumentOpenMode.Import).PageCount);
             Assert.True(File.Exists(Path.Combine(folder, "Priratro Capture_0001.pdf")));
+
+            File.Delete(Path.Combine(folder, "Priratro Capture_0001.pdf"));
+            Assert.Equal("done", Wss.Send("SaveDocumentInPC", docs.Split('-')[0]));
+            Assert.Equal(3, PdfReader.Open(Path.Combine(folder, "Priratro Capture_0002.pdf"), PdfDocumentOpenMode.Import).PageCount);
+            Assert.Equal(1, PdfReader.Open(Path.Combine(folder, "Priratro Capture_0003.pdf"), PdfDocumentOpenMode.Import).PageCount);
+        }
+
+        [Fact]
+        public void Pages_scanned_as_PNG_become_a_PDF()
+        {
+            string session = (string)JObject.Parse(Wss.Send("DoScan", "Sample", "_FA4", "Colour", "_300", "PNG", "true"))["sessionid"];
+            string docs = string.Join("-", JArray.Parse(Wss.Send("GetImages", session)).Select(d => (string)d["ID"]));
+
+            Assert.Equal(3, PdfReader.Open(new MemoryStream(Convert.FromBase64String(Wss.Send("GetPDFBase64String", docs))), PdfDocumentOpenMode.Import).PageCount);
         }
 
         [Fact]

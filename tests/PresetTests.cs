@@ -35,6 +35,10 @@ namespace Tests
             Assert.Contains("\"removed\":true", Wss.Send("RemovePreset", id.ToString()));
             Assert.Equal("false", Wss.Send("DoesPresetExistWithName", "Invoices"));
 
+            string other = Guid.NewGuid() + "@example.com";
+            Assert.Equal("{\"status\":\"CREATED\"}", Wss.Send("CreateDefaultPresetsIfNewUser", other));
+            Assert.Empty(JArray.Parse(Wss.Send("GetPresets", other)).Select(p => (int)p["ID"]).Intersect(JArray.Parse(Wss.Send("GetPresets", email)).Select(p => (int)p["ID"])));
+
             Assert.Equal("true", Wss.Send("SetDestinationFolder", "/tmp"));
             Assert.Equal("/tmp", Wss.Send("GetDestinationFolder"));
             Assert.Contains("\"isSpecified\":\"True\"", Wss.Send("IsDestinationDirectorySpecified"));
@@ -54,6 +58,7 @@ namespace Tests
 
             Assert.Equal("{\"success\":true}", Wss.Send("DeleteSaveFile"));
             Assert.False(File.Exists(StorageFile()));
+            Assert.Equal("true", Wss.Send("AddPreset", email, "Letters", "Colour", "_FA4", "300", "img/l.png", "false"));
         }
 
         static string StorageFile()

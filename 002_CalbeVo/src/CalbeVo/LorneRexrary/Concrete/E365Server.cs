@@ -113,10 +113,10 @@ namespace LorneRex.Concrete
                 {
                     bool isTiff = false;
 
-                    if (identifierdata[i].Contains("data:image/jpeg;base64,"))
+                    if (!identifierdata[i].Contains("data:image/tiff;base64,"))
                     {
                         isTiff = false;
-                        pdf = Convert.FromBase64String(identifierdata[i].Replace("data:image/jpeg;base64,", ""));
+                        pdf = Convert.FromBase64String(identifierdata[i].Substring(identifierdata[i].IndexOf(',') + 1));
                     }
 
                     else if (identifierdata[i].Contains("data:image/tiff;base64,"))
@@ -210,7 +210,7 @@ namespace LorneRex.Concrete
                     images[i] = k;
                     var docid = CyroRo.DocumentStore.InsertDocumentForSession(k, sessionid);
 
-                    System.Drawing.Bitmap myBitmap = new System.Drawing.Bitmap(new MemoryStream(Convert.FromBase64String(images[i].Replace("data:image/jpeg;base64,", ""))));
+                    System.Drawing.Bitmap myBitmap = new System.Drawing.Bitmap(new MemoryStream(Convert.FromBase64String(images[i].Substring(images[i].IndexOf(',') + 1))));
                     content.Add(new { docid = docid, d = CyroRo.DocumentStore.GetDocument(docid), w = myBitmap.Width, h = myBitmap.Height });
                 }
 
@@ -381,10 +381,10 @@ namespace LorneRex.Concrete
                 {
                     bool isTiff = false;
 
-                    if (imageList[i].Contains("data:image/jpeg;base64,"))
+                    if (!imageList[i].Contains("data:image/tiff;base64,"))
                     {
                         isTiff = false;
-                        pdf = Convert.FromBase64String(imageList[i].Replace("data:image/jpeg;base64,", ""));
+                        pdf = Convert.FromBase64String(imageList[i].Substring(imageList[i].IndexOf(',') + 1));
                     }
 
                     else if (imageList[i].Contains("data:image/tiff;base64,"))
@@ -449,6 +449,8 @@ namespace LorneRex.Concrete
 
             byte[] pdfbytes = GetPDFFromImages(imagesArray);
             var blobName = "attachment_" + azureBlobWrapper.GetBlobCount() + ".pdf";
+            for (int n = azureBlobWrapper.GetBlobCount() + 1; azureBlobWrapper.Exists(blobName); n++)
+                blobName = "attachment_" + n + ".pdf";
 
             string sasURI = azureBlobWrapper.GetSASURI(pdfbytes, blobName);
             WriteInformationMessage("sas came 3");
@@ -599,7 +601,7 @@ namespace LorneRex.Concrete
 
             var ids = ScanTool.appData.Presets.Select(x => x.ID);
 
-            p.ID = ids.Max() + 1;
+            p.ID = ids.DefaultIfEmpty(-1).Max() + 1;
             p.Name = name;
             p.Color = (Color)Enum.Parse(typeof(Color), color, true);
             p.Dpi = (Dpi)Enum.Parse(typeof(Dpi), dpi, true); ;
@@ -764,6 +766,8 @@ namespace LorneRex.Concrete
                 pdfbytes = GetPDFFromImages(imagesArray);
 
                 string filename = "Priratro Capture_" + (Directory.EnumerateFiles(dir).Count() + 1).ToString("D4") + ".pdf";
+                for (int n = Directory.EnumerateFiles(dir).Count() + 2; File.Exists(Path.Combine(dir, filename)); n++)
+                    filename = "Priratro Capture_" + n.ToString("D4") + ".pdf";
                 File.WriteAllBytes(Path.Combine(dir, filename), pdfbytes);
 
                 var requestData = new Dictionary<string, string> { { "SavedFileName", filename }, { "Directory", dir } };
@@ -843,9 +847,10 @@ namespace LorneRex.Concrete
                     if (!ScanTool.appData.Presets.Any(x => x.User == email))
                     {
                         WriteInformationMessage("CreateDefaultPresetsIfNewUser 1 ");
-                        ScanTool.appData.Presets.Add(new Preset() { ID = 0, Name = "Grayscale", Dpi = Dpi._300, Size = Size._FA4, Color = Color.Grayscale, ThumbnailLink = "img/grayscal_document_half.png", User = email });
-                        ScanTool.appData.Presets.Add(new Preset() { ID = 1, Name = "Colored", Dpi = Dpi._600, Size = Size._FA4, Color = Color.Colour, ThumbnailLink = "img/colored_document_full.png", User = email });
-                        ScanTool.appData.Presets.Add(new Preset() { ID = 2, Name = "Black and White", Dpi = Dpi._300, Size = Size._FA4, Color = Color.Lineart, ThumbnailLink = "img/black_document_half.png", User = email });
+                        int id = ScanTool.appData.Presets.Select(x => x.ID).DefaultIfEmpty(-1).Max() + 1;
+                        ScanTool.appData.Presets.Add(new Preset() { ID = id, Name = "Grayscale", Dpi = Dpi._300, Size = Size._FA4, Color = Color.Grayscale, ThumbnailLink = "img/grayscal_document_half.png", User = email });
+                        ScanTool.appData.Presets.Add(new Preset() { ID = id + 1, Name = "Colored", Dpi = Dpi._600, Size = Size._FA4, Color = Color.Colour, ThumbnailLink = "img/colored_document_full.png", User = email });
+                        ScanTool.appData.Presets.Add(new Preset() { ID = id + 2, Name = "Black and White", Dpi = Dpi._300, Size = Size._FA4, Color = Color.Lineart, ThumbnailLink = "img/black_document_half.png", User = email });
                         ScanTool.serializer.Serialize(ScanTool.appData);
                         ret = "CREATED";
                     }

@@ -36,6 +36,11 @@ namespace LorneRex.Utility
             return blob.Uri + sas;
         }
 
+        public bool Exists(string blobName)
+        {
+            return container.GetBlockBlobReference(blobName).Exists();
+        }
+
         public void RemoveAzureBlob(string blobName)
         {
             container.GetBlockBlobReference(blobName).Delete();
