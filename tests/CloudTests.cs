@@ -28,7 +28,9 @@ namespace Tests
             Assert.Equal((int)answer["size"], pdf.Length);
             Assert.Equal("%PDF", System.Text.Encoding.ASCII.GetString(pdf, 0, 4));
 
+            JObject second = JObject.Parse(Wss.Send("GetPDFSASURI", Wss.ScanSession()));
             Assert.Equal("true", Wss.Send("RemoveTempBlob", (string)answer["fileName"]));
+            Assert.NotEqual((string)second["fileName"], (string)JObject.Parse(Wss.Send("GetPDFSASURI", Wss.ScanSession()))["fileName"]);
             var gone = Assert.Throws<WebException>(() => new WebClient().DownloadData((string)answer["storageUrl"]));
             Assert.Equal(HttpStatusCode.NotFound, ((HttpWebResponse)gone.Response).StatusCode);
             Assert.Equal("false", Wss.Send("RemoveTempBlob", (string)answer["fileName"]));
@@ -42,6 +44,12 @@ namespace Tests
             Assert.True(new AzureBlobUtil().UploadBlob(data, "blocks.bin", "uploads", AccountName, AccountKey));
 
             Assert.Equal(data, new CloudStorageProvider().Get("blocks.bin~~" + AccountName + "~" + AccountKey + "~uploads"));
+
+            // two whole blocks, into a container whose name the helper makes valid
+            byte[] whole = Data(80000);
+            Assert.True(new AzureBlobUtil().UploadBlob(whole, "whole.bin", "Up", AccountName, AccountKey));
+            Assert.Equal(whole, new CloudStorageProvider().Get("whole.bin~~" + AccountName + "~" + AccountKey + "~Up"));
+            Assert.Equal(2, CloudStorageAccount.DevelopmentStorageAccount.CreateCloudBlobClient().GetContainerReference("up0").GetBlockBlobReference("whole.bin").DownloadBlockList().Count());
         }
 
         [Fact]

@@ -37,6 +37,7 @@ namespace Tests
             JObject page = (JObject)JObject.Parse(Wss.Send("ScanSinglePage", session))["data"].Single();
             Assert.Equal(new[] { 210, 297 }, new[] { (int)page["w"], (int)page["h"] });
             Assert.Equal(4, JArray.Parse(Wss.Send("GetImages", session)).Count);
+            Assert.Equal(297, (int)JObject.Parse(Wss.Send("GetScannedImages", "Sample", "_FA4", "Lineart", "_300", "JPEG"))["data"][0]["h"]);
             Assert.Contains((int)page["docid"], JArray.Parse(Wss.Send("GetImages", session)).Select(d => (int)d["ID"]));
             Assert.Equal("False", Wss.Send("IsPageCountLimitExceeded"));
 
@@ -45,6 +46,23 @@ namespace Tests
 
             Assert.Equal("", Wss.Send("GetScannedImages", "Missing", "_FA4", "Grayscale", "_300", "JPEG"));
             Assert.Equal("installed", Wss.Send("TestConnection"));
+        }
+
+        [Fact]
+        public void Pages_come_in_the_chosen_format_as_the_redacted_page_collection_holds_them()
+        {
+            Wss.Send("GetScannedImages", "Sample", "_FA4", "Colour", "_300", "PNG", "true");
+            var redacted = new Bitmap(210, 297);
+            Graphics.FromImage(redacted).Clear(Color.Black);
+            ScanTool.mRedactedPageCollection[0] = redacted;
+
+            Bitmap[] pages = JArray.Parse(Wss.Send("GetScannedImages", "Sample", "_FA4", "Colour", "_300", "PNG", "false"))
+                .Select(image => new Bitmap(new MemoryStream(Convert.FromBase64String(((string)image).Replace("data:image/png;base64,", ""))))).ToArray();
+
+            Assert.Equal(6, pages.Length);
+            Assert.All(pages, page => Assert.Equal(System.Drawing.Imaging.ImageFormat.Png, page.RawFormat));
+            Assert.Equal(Color.Black.ToArgb(), pages[0].GetPixel(0, 0).ToArgb());
+            Assert.NotEqual(Color.Black.ToArgb(), pages[3].GetPixel(0, 0).ToArgb());
         }
 
         [Fact]

@@ -1,3 +1,7 @@
+using System;
+using System.Drawing;
+using System.Drawing.Imaging;
+using System.IO;
 using System.Threading;
 using System.Windows.Forms;
 using LorneRex;
@@ -44,9 +48,19 @@ namespace CyroRo
             mScanImagebyte = null;
         }
 
+        /// <summary>
+        /// The page as the redacted page collection holds it, in the data URL type of the scanned page
+        /// </summary>
         public string getRedactedImage(int pageNo)
         {
-            return mOriginalPageCollection[pageNo - 1];
+            string page = mOriginalPageCollection[pageNo - 1];
+            Image redacted = mRedactedPageCollection[pageNo - 1];
+            if (page == null || redacted == null)
+                return page;
+            string type = page.Substring(0, page.IndexOf(';'));
+            MemoryStream ms = new MemoryStream();
+            redacted.Save(ms, type.EndsWith("tiff") ? ImageFormat.Tiff : type.EndsWith("png") ? ImageFormat.Png : type.EndsWith("bmp") ? ImageFormat.Bmp : ImageFormat.Jpeg);
+            return type + ";base64," + Convert.ToBase64String(ms.ToArray());
         }
 
         public string AvailableScannerListOutlook()

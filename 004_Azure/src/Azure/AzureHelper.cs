@@ -12,7 +12,7 @@ namespace Helper.PriratroActiveX
             if (containerName.Length == 1)
                 containerName += "-0";
             else if (containerName.Length == 2)
-                containerName += "-";
+                containerName += "0";
 
             string connectionString = GetConnectionString(accountName, accountKey);
             CloudStorageAccount account = CloudStorageAccount.Parse(connectionString);

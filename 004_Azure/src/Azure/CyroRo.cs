@@ -17,7 +17,7 @@ namespace CyroRo
 
         public bool UploadBlob(byte[] fileContent, string blobName, string containerName, string accountName, string accountKey)
         {
-            AzureHelper.GetContainer(containerName, accountName, accountKey);
+            containerName = AzureHelper.GetContainer(containerName, accountName, accountKey).Name;
             CloudStorageAccount account = CloudStorageAccount.Parse(AzureHelper.GetConnectionString(accountName, accountKey));
             return UploadBlob(fileContent, account, containerName, blobName);
         }
@@ -69,7 +69,7 @@ namespace CyroRo
             int startByte = 0;
             int length = MaxBlockSize;
 
-            while (length == MaxBlockSize)
+            while (length == MaxBlockSize && startByte < fileContent.Length)
             {
                 if (startByte + length > fileContent.Length)
                 {
@@ -110,7 +110,7 @@ namespace CyroRo
             if (containerName.Length == 1)
                 containerName += "-0";
             else if (containerName.Length == 2)
-                containerName += "-";
+                containerName += "0";
 
             string connectionString = GetConnectionString(accountName, accountKey);
             CloudStorageAccount account = CloudStorageAccount.Parse(connectionString);

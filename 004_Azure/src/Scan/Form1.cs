@@ -68,6 +68,11 @@ namespace CyroRo
                         {
                             img.Save(ms, System.Drawing.Imaging.ImageFormat.Jpeg);
                         }
+                        if (this.SelectedImageFormat == System.Drawing.Imaging.ImageFormat.Png || this.SelectedImageFormat == System.Drawing.Imaging.ImageFormat.Bmp)
+                        {
+                            ms = new MemoryStream();
+                            img.Save(ms, this.SelectedImageFormat);
+                        }
 
                         byte[] imageByte = ms.ToArray();
                         ScanTool.mUpLoadingDocumentTotalSize += imageByte.Length;
