@@ -56,10 +56,11 @@ namespace Tests
             Graphics.FromImage(redacted).Clear(Color.Black);
             ScanTool.mRedactedPageCollection[0] = redacted;
 
-            Bitmap[] pages = JArray.Parse(Wss.Send("GetScannedImages", "Sample", "_FA4", "Colour", "_300", "PNG", "false"))
-                .Select(image => new Bitmap(new MemoryStream(Convert.FromBase64String(((string)image).Replace("data:image/png;base64,", ""))))).ToArray();
+            Func<string, Bitmap> decode = image => new Bitmap(new MemoryStream(Convert.FromBase64String(image.Replace("data:image/png;base64,", ""))));
+            Bitmap[] pages = JArray.Parse(Wss.Send("GetScannedImages", "Sample", "_FA4", "Colour", "_300", "PNG", "false")).Select(image => decode((string)image)).ToArray();
 
             Assert.Equal(6, pages.Length);
+            Assert.Equal(System.Drawing.Imaging.ImageFormat.Png, decode(ScanTool.mOriginalPageCollection[0]).RawFormat);
             Assert.All(pages, page => Assert.Equal(System.Drawing.Imaging.ImageFormat.Png, page.RawFormat));
             Assert.Equal(Color.Black.ToArgb(), pages[0].GetPixel(0, 0).ToArgb());
             Assert.NotEqual(Color.Black.ToArgb(), pages[3].GetPixel(0, 0).ToArgb());
