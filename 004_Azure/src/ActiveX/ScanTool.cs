@@ -2,6 +2,7 @@ using System;
 using System.Drawing;
 using System.Drawing.Imaging;
 using System.IO;
+using System.Linq;
 using System.Threading;
 using System.Windows.Forms;
 using LorneRex;
@@ -55,11 +56,11 @@ namespace CyroRo
         {
             string page = mOriginalPageCollection[pageNo - 1];
             Image redacted = mRedactedPageCollection[pageNo - 1];
-            if (page == null || redacted == null)
+            if (redacted == null)
                 return page;
             string type = page.Substring(0, page.IndexOf(';'));
             MemoryStream ms = new MemoryStream();
-            redacted.Save(ms, type.EndsWith("tiff") ? ImageFormat.Tiff : type.EndsWith("png") ? ImageFormat.Png : type.EndsWith("bmp") ? ImageFormat.Bmp : ImageFormat.Jpeg);
+            redacted.Save(ms, ImageCodecInfo.GetImageEncoders().First(encoder => "data:" + encoder.MimeType == type), null);
             return type + ";base64," + Convert.ToBase64String(ms.ToArray());
         }
 
