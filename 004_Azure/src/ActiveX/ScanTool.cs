@@ -99,8 +99,8 @@ namespace CyroRo
 
             Thread thread = new Thread(() =>
             {
-                Test.form = new Scan(scanner, colour == "Lineart" ? "Black and White" : colour, imageFormat);
-                Application.Run(Test.form);
+                ActiveScan.form = new Scan(scanner, colour == "Lineart" ? "Black and White" : colour, imageFormat);
+                Application.Run(ActiveScan.form);
             });
             thread.SetApartmentState(ApartmentState.STA);
             thread.Start();

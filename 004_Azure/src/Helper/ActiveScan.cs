@@ -1,6 +1,6 @@
 namespace CyroRo
 {
-    public static class Test
+    public static class ActiveScan
     {
         public static System.Windows.Forms.Form form
         {

@@ -116,8 +116,8 @@ namespace CyroRo
                     // enable the form
                     this.Enabled = true;
 
-					if (Test.form != null) {
-						Test.form.Close();
+					if (ActiveScan.form != null) {
+						ActiveScan.form.Close();
 					} else {
 						Application.Exit();
 					}
