@@ -15,7 +15,7 @@ namespace Priratro.Packages.CaptureCore
 {
     public class CaptureServer
     {
-        private IEnumerable<string> ff()
+        private IEnumerable<string> Items()
         {
             for (int i = 0; i < 10; i++)
             {
@@ -25,9 +25,9 @@ namespace Priratro.Packages.CaptureCore
 
         public void Start()
         {
-            foreach (var num in ff())
+            foreach (var item in Items())
             {
-                Console.WriteLine(num);
+                Console.WriteLine(item);
             }
             var allSockets = new List<IWebSocketConnection>();
 

@@ -86,7 +86,7 @@ namespace CyroRo
         /// <summary>
         /// Scans from the scanner with these settings into mOriginalPageCollection; returns when the scan is complete
         /// </summary>
-        public void SayHelloOutlook(string scanner, string colour, string imageFormat, string dpi, string size, int transferCount, bool transferAllPages)
+        public void ScanOutlook(string scanner, string colour, string imageFormat, string dpi, string size, int transferCount, bool transferAllPages)
         {
             mShouldTransferAllPages = transferAllPages;
             TransferCount = transferCount;

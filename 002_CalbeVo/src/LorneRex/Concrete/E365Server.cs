@@ -195,7 +195,7 @@ namespace LorneRex.Concrete
             ScanTool s = new ScanTool();
             s.ClearAllWebsocketImages();
 
-            s.SayHelloOutlook(scanner, color, docType, dpi, size, timeout, true);
+            s.ScanOutlook(scanner, color, docType, dpi, size, timeout, true);
 
             string rspns = "";
             string[] images = new string[s.PageCount];
@@ -235,7 +235,7 @@ namespace LorneRex.Concrete
             if (Convert.ToBoolean(isNewDocument))
                 s.ClearAllWebsocketImages();
 
-            s.SayHelloOutlook(scanner, color, docType, dpi, size, timeout, true);
+            s.ScanOutlook(scanner, color, docType, dpi, size, timeout, true);
 
             string rspns = "";
             string[] images = new string[s.PageCount];
@@ -501,7 +501,7 @@ namespace LorneRex.Concrete
                 if (Convert.ToBoolean(isNewDocument))
                     s.ClearAllWebsocketImages();
 
-                s.SayHelloOutlook(scanner, color, docType, dpi, size, timeout, true);
+                s.ScanOutlook(scanner, color, docType, dpi, size, timeout, true);
 
                 if (s.PageCount > 0)
                 {
@@ -545,7 +545,7 @@ namespace LorneRex.Concrete
 
                 s.ClearAllWebsocketImages();
                 WriteInformationMessage("s2");
-                s.SayHelloOutlook(sce.scannerName, sce.Color.ToString(), Model.Entity.Format.JPEG.ToString(),
+                s.ScanOutlook(sce.scannerName, sce.Color.ToString(), Model.Entity.Format.JPEG.ToString(),
                     sce.Dpi.ToString(), sce.Size.ToString(), timeout, false);
                 WriteInformationMessage("s3");
                 string rspns = "";

@@ -15,7 +15,7 @@ namespace PriratroActiveX
             mImageDictionary = new Dictionary<int, Image>();
         }
 
-        public string showa90() {
+        public string ShowKeys() {
             
             string ans = "";
 
