@@ -56,7 +56,7 @@ namespace Priratro.Packages.CaptureCore
                 };
                 socket.OnMessage = message =>
                 {
-                    string version = "0.1";
+                    string version = currentSaveFileVersion;
                     Extensions.Log(this, "scantool constructor");
                     var appDataPath = Environment.GetFolderPath(Environment.SpecialFolder.ApplicationData);
                     var appFolder = "Priratro365Data";
@@ -80,7 +80,7 @@ namespace Priratro.Packages.CaptureCore
                     {
                         if (file.Name.StartsWith("storage") && file.Name.EndsWith(".json"))
                         {
-                            if (file.Name.Contains(version.ToString()))
+                            if (file.Name.Contains(version))
                             {
                                 isVersionFileExists = true;
                                 if (File.ReadAllText(fileName).Length < 3)

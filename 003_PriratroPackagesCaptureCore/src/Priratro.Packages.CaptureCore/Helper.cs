@@ -66,13 +66,12 @@ namespace Priratro.Packages.CaptureCore
         public static string GetSystemDirectory()
         {
             StringBuilder path = new StringBuilder(260);
-            SHGetSpecialFolderPath(IntPtr.Zero, path, (int)0x0029, false);
+            SHGetSpecialFolderPath(IntPtr.Zero, path, 0x0029, false);
             return path.ToString();
         }
         public static string GetCertificatePath()
         {
-            string certPath = null;
-            certPath = GetCertificatePathFromAppData();
+            string certPath = GetCertificatePathFromAppData();
             if (string.IsNullOrEmpty(certPath))
             {
                 if (File.Exists(GetProgramFilesx86Directory() + "\\Priratro Pte. Ltd\\Priratro 365 Scanner Connect\\priratro-services.pfx"))

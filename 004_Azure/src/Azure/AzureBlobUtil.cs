@@ -47,9 +47,7 @@ namespace CyroRo
                 blob.PutBlockList(blockIds);
                 blob.FetchAttributes();
 
-                bool IsLengthSame = blob.Properties.Length == fileContent.Length;
-
-                return IsLengthSame;
+                return blob.Properties.Length == fileContent.Length;
             }
             catch (Exception e)
             {

@@ -104,7 +104,7 @@ namespace LorneRex.Concrete
             {
                 string[] identifierdata = setOfImages.Split(new string[] { "~~~" }, StringSplitOptions.None);
 
-                byte[] pdf = null;
+                byte[] image = null;
 
                 CheckLicence();
 
@@ -116,22 +116,22 @@ namespace LorneRex.Concrete
                     if (!identifierdata[i].Contains("data:image/tiff;base64,"))
                     {
                         isTiff = false;
-                        pdf = Convert.FromBase64String(identifierdata[i].Substring(identifierdata[i].IndexOf(',') + 1));
+                        image = Convert.FromBase64String(identifierdata[i].Substring(identifierdata[i].IndexOf(',') + 1));
                     }
 
                     else if (identifierdata[i].Contains("data:image/tiff;base64,"))
                     {
                         isTiff = true;
-                        pdf = Convert.FromBase64String(identifierdata[i].Replace("data:image/tiff;base64,", ""));
+                        image = Convert.FromBase64String(identifierdata[i].Replace("data:image/tiff;base64,", ""));
                     }
                     if (isTiff)
                     {
-                        m_pDFLibrary.AddImageFromString(pdf, -1);
+                        m_pDFLibrary.AddImageFromString(image, -1);
                     }
 
                     else
                     {
-                        m_pDFLibrary.AddImageFromString(pdf, 0);
+                        m_pDFLibrary.AddImageFromString(image, 0);
                     }
 
                     if (i != 0)
@@ -206,9 +206,9 @@ namespace LorneRex.Concrete
                 for (int i = 0; i < s.PageCount; i++)
                 {
 
-                    string k = s.getRedactedImage(i + 1);
-                    images[i] = k;
-                    var docid = CyroRo.DocumentStore.InsertDocumentForSession(k, sessionid);
+                    string page = s.getRedactedImage(i + 1);
+                    images[i] = page;
+                    var docid = CyroRo.DocumentStore.InsertDocumentForSession(page, sessionid);
 
                     System.Drawing.Bitmap myBitmap = new System.Drawing.Bitmap(new MemoryStream(Convert.FromBase64String(images[i].Substring(images[i].IndexOf(',') + 1))));
                     content.Add(new { docid = docid, d = CyroRo.DocumentStore.GetDocument(docid), w = myBitmap.Width, h = myBitmap.Height });
@@ -339,7 +339,7 @@ namespace LorneRex.Concrete
         {
             try
             {
-                var path = AppDomain.CurrentDomain.BaseDirectory.ToString();
+                var path = AppDomain.CurrentDomain.BaseDirectory;
 
                 if (IntPtr.Size == 8)
                 {
@@ -372,7 +372,7 @@ namespace LorneRex.Concrete
 
             try
             {
-                byte[] pdf = null;
+                byte[] image = null;
 
                 CheckLicence();
 
@@ -384,23 +384,23 @@ namespace LorneRex.Concrete
                     if (!imageList[i].Contains("data:image/tiff;base64,"))
                     {
                         isTiff = false;
-                        pdf = Convert.FromBase64String(imageList[i].Substring(imageList[i].IndexOf(',') + 1));
+                        image = Convert.FromBase64String(imageList[i].Substring(imageList[i].IndexOf(',') + 1));
                     }
 
                     else if (imageList[i].Contains("data:image/tiff;base64,"))
                     {
                         isTiff = true;
-                        pdf = Convert.FromBase64String(imageList[i].Replace("data:image/tiff;base64,", ""));
+                        image = Convert.FromBase64String(imageList[i].Replace("data:image/tiff;base64,", ""));
                     }
 
                     if (isTiff)
                     {
-                        m_pDFLibrary.AddImageFromString(pdf, -1);
+                        m_pDFLibrary.AddImageFromString(image, -1);
                     }
 
                     else
                     {
-                        m_pDFLibrary.AddImageFromString(pdf, 0);
+                        m_pDFLibrary.AddImageFromString(image, 0);
                     }
 
                     if (i != 0)
@@ -555,9 +555,9 @@ namespace LorneRex.Concrete
                 {
                     for (int i = 0; i < s.PageCount; i++)
                     {
-                        string k = s.getRedactedImage(i + 1);
-                        images[i] = k;
-                        var docid = CyroRo.DocumentStore.InsertDocumentForSession(k, int.Parse(sessionid));
+                        string page = s.getRedactedImage(i + 1);
+                        images[i] = page;
+                        var docid = CyroRo.DocumentStore.InsertDocumentForSession(page, int.Parse(sessionid));
 
                         if (images[i].Contains("data:image/jpeg;base64,"))
                         {
@@ -604,8 +604,8 @@ namespace LorneRex.Concrete
             p.ID = ids.DefaultIfEmpty(-1).Max() + 1;
             p.Name = name;
             p.Color = (Color)Enum.Parse(typeof(Color), color, true);
-            p.Dpi = (Dpi)Enum.Parse(typeof(Dpi), dpi, true); ;
-            p.Size = (Size)Enum.Parse(typeof(Size), size, true); ;
+            p.Dpi = (Dpi)Enum.Parse(typeof(Dpi), dpi, true);
+            p.Size = (Size)Enum.Parse(typeof(Size), size, true);
             p.ThumbnailLink = thumbnailPath;
 
 
@@ -625,12 +625,12 @@ namespace LorneRex.Concrete
 
         public static void WaitIfADNULL()
         {
-            int o = 0;
+            int tries = 0;
             while (ScanTool.appData == null)
             {
                 Thread.Sleep(100);
-                o++;
-                if (o > 30)
+                tries++;
+                if (tries > 30)
                     break;
             }
         }
@@ -694,8 +694,7 @@ namespace LorneRex.Concrete
         {
             ScanTool.appData.Presets.Remove(ScanTool.appData.Presets.FirstOrDefault(x => x.ID == int.Parse(id)));
             ScanTool.serializer.Serialize(ScanTool.appData);
-            var d = Newtonsoft.Json.JsonConvert.SerializeObject(new { id = int.Parse(id), removed = true });
-            return d;
+            return Newtonsoft.Json.JsonConvert.SerializeObject(new { id = int.Parse(id), removed = true });
         }
 
         public string GetPreset(string id)
@@ -713,8 +712,8 @@ namespace LorneRex.Concrete
             Preset p = ScanTool.appData.Presets.FirstOrDefault(x => x.ID == int.Parse(id));
             p.Name = name;
             p.Color = (Color)Enum.Parse(typeof(Color), color, true);
-            p.Dpi = (Dpi)Enum.Parse(typeof(Dpi), dpi, true); ;
-            p.Size = (Size)Enum.Parse(typeof(Size), size, true); ;
+            p.Dpi = (Dpi)Enum.Parse(typeof(Dpi), dpi, true);
+            p.Size = (Size)Enum.Parse(typeof(Size), size, true);
             p.ThumbnailLink = thumbnailPath;
 
             if (bool.Parse(isDefault))
@@ -927,8 +926,7 @@ namespace LorneRex.Concrete
             {
                 if (n.Name.ToLower() == name.ToLower())
                 {
-                    bool e = true;
-                    return e.ToString().ToLower();
+                    return "true";
                 }
             }
             return "false";

@@ -24,7 +24,7 @@ namespace CyroRo
         {
             lock (mylock)
             {
-                string log = AppDomain.CurrentDomain.BaseDirectory.ToString();
+                string log = AppDomain.CurrentDomain.BaseDirectory;
                 string CurrentDate = DateTime.Now.Year.ToString() + "-" + DateTime.Now.Month.ToString() + "-" + DateTime.Now.Day.ToString();
 
                 log = log + "Logs";
