@@ -107,17 +107,17 @@ namespace Priratro.Packages.CaptureCore
         {
             try
             {
-                string sLocalAppData = Environment.GetFolderPath(Environment.SpecialFolder.CommonApplicationData) + "\\Priratro Pte. Ltd\\Priratro 365 Scanner Connect\\AppData.dat";
+                string sCommonAppData = Environment.GetFolderPath(Environment.SpecialFolder.CommonApplicationData) + "\\Priratro Pte. Ltd\\Priratro 365 Scanner Connect\\AppData.dat";
 
-                string sLocalAppData2 = Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData) + "\\Priratro Pte. Ltd\\Priratro 365 Scanner Connect\\AppData.dat";
-                if (File.Exists(sLocalAppData2))
+                string sLocalAppData = Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData) + "\\Priratro Pte. Ltd\\Priratro 365 Scanner Connect\\AppData.dat";
+                if (File.Exists(sLocalAppData))
                 {
-                    dynamic objAppdata = JsonConvert.DeserializeObject(new StreamReader(sLocalAppData2).ReadToEnd());
+                    dynamic objAppdata = JsonConvert.DeserializeObject(new StreamReader(sLocalAppData).ReadToEnd());
                     return Path.Combine((string)(objAppdata.AppPath), "priratro-services.pfx");
                 }
                 else
                 {
-                    dynamic objAppdata = JsonConvert.DeserializeObject(new StreamReader(sLocalAppData).ReadToEnd());
+                    dynamic objAppdata = JsonConvert.DeserializeObject(new StreamReader(sCommonAppData).ReadToEnd());
                     return Path.Combine((string)(objAppdata.AppPath), "priratro-services.pfx");
                 }
             }
