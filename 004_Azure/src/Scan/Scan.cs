@@ -60,18 +60,17 @@ namespace CyroRo
                         System.Drawing.Image img = args.Image;
                         ScanTool.mRedactedPageCollection.Add(ScanTool.mRedactedPageCollection.Count(), img);
                         MemoryStream ms = new MemoryStream();
-                        if (compressionMethod == 0)
+                        if (this.SelectedImageFormat == System.Drawing.Imaging.ImageFormat.Png || this.SelectedImageFormat == System.Drawing.Imaging.ImageFormat.Bmp)
+                        {
+                            img.Save(ms, this.SelectedImageFormat);
+                        }
+                        else if (compressionMethod == 0)
                         {
                             img.Save(ms, System.Drawing.Imaging.ImageFormat.Tiff);
                         }
                         else if (compressionMethod == 1)
                         {
                             img.Save(ms, System.Drawing.Imaging.ImageFormat.Jpeg);
-                        }
-                        if (this.SelectedImageFormat == System.Drawing.Imaging.ImageFormat.Png || this.SelectedImageFormat == System.Drawing.Imaging.ImageFormat.Bmp)
-                        {
-                            ms = new MemoryStream();
-                            img.Save(ms, this.SelectedImageFormat);
                         }
 
                         byte[] imageByte = ms.ToArray();
